@@ -32,7 +32,6 @@ namespace UnityEngine.InputSystem
             TryGetChildControl(path) ?? throw new ArgumentException($"Cannot find input control '{path}'", nameof(path));
         public TControl GetChildControl<TControl>(string path) where TControl : InputControl =>
             GetChildControl(path) as TControl ?? throw new ArgumentException($"Control '{path}' is not a {typeof(TControl).Name}", nameof(path));
-        public InputControl this[string path] => TryGetChildControl(path) ?? throw new KeyNotFoundException(path);
 
         internal T Add<T>(T control, string name, string alias = null) where T : InputControl
         {
@@ -214,14 +213,6 @@ namespace UnityEngine.InputSystem
             return d;
         }
 
-        public static void RemoveDevice(InputDevice device)
-        {
-            if (device == keyboard) keyboard = null;
-            if (device == mouse) mouse = null;
-            if (device == gamepad) gamepad = null;
-            if (device == touchscreen) touchscreen = null;
-        }
-
         static IEnumerable<InputDevice> Devices() => new InputDevice[] { keyboard, mouse, gamepad, touchscreen };
 
         /// Works out each button's wasPressedThisFrame / wasReleasedThisFrame.
@@ -246,25 +237,22 @@ namespace UnityEngine.InputSystem.Controls
     /// Pressed at a value of 0.5 or more. A press and release between two frames still counts as a press.
     public class ButtonControl : InputControl<float>
     {
-        bool wasDown, downSince, upSince;
+        bool wasDown, downSince;
         public bool isPressed => Read() >= 0.5f;
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
         internal override void Set(float v)
         {
             bool before = isPressed;
             value = v;
             if (!before && isPressed) downSince = true;
-            if (before && !isPressed) upSince = true;
         }
 
         internal override void BeginFrame()
         {
             bool now = isPressed;
             wasPressedThisFrame = downSince || (now && !wasDown);
-            wasReleasedThisFrame = upSince || (!now && wasDown);
-            downSince = upSince = false;
+            downSince = false;
             wasDown = now;
         }
     }

@@ -63,7 +63,6 @@ namespace UnityEngine
         internal void ShapeChanged() => PhysicsWorld.MarkDirty(this);
         /// Called by the core when the transform's world matrix may have changed.
         internal void TransformChanged() => PhysicsWorld.MarkDirty(this);
-        internal bool Live => on && gameObject.activeInHierarchy;
 
         internal override void EngineAttach()
         {
@@ -78,7 +77,7 @@ namespace UnityEngine
             PhysicsWorld.Remove(this);
         }
 
-        /// Fits a box (center, size) to the mesh on this object, as Unity does when a collider is added.
+        /// The bounds of this object's mesh, which a box or capsule added to it fits itself to (as Unity's do).
         internal bool MeshBounds(out Bounds b)
         {
             var mf = GetComponent<MeshFilter>();
@@ -795,8 +794,9 @@ namespace UnityEngine
     }
 
     /// CharacterController.Move: an up pass (the rise asked for plus the step height), a side pass that slides along
-    /// walls and climbs walkable slopes, and a down pass (the fall asked for plus the step, extended down slopes
-    /// while grounded). Every pass is a swept capsule, so fast moves do not tunnel.
+    /// walls and climbs walkable slopes, and a down pass (the fall asked for plus the step, extended down slopes and
+    /// stairs while grounded); a step that ends on a steep face is redone without it. Every pass is a swept capsule,
+    /// so fast moves do not tunnel.
     internal static class ControllerMotion
     {
         const float Gap = 0.01f;   // kept between the capsule and what it rests on or leans against
@@ -805,7 +805,7 @@ namespace UnityEngine
 
         static readonly List<Collider> near = new List<Collider>(), touched = new List<Collider>();
         static readonly List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
-        static float half, rad, cosLimit, tanLimit;
+        static float half, rad, cosLimit, tanLimit, stepHeight;
         static CharacterController cc;
 
         internal static CollisionFlags Move(CharacterController controller, Vector3 motion)
@@ -829,7 +829,7 @@ namespace UnityEngine
             tanLimit = MathF.Min(MathF.Tan(limit), 10f);
             bool wasGrounded = cc.isGrounded;
             var flat = new Vector3(motion.x, 0f, motion.z);
-            float hLen = flat.magnitude, step = MathF.Max(0f, cc.stepOffset);
+            float hLen = flat.magnitude, step = stepHeight = MathF.Max(0f, cc.stepOffset);
             float stepUp = wasGrounded && hLen > 1e-6f && step > 0f ? step + Gap : 0f;
 
             float reach = 2f * motion.magnitude + 2f * step + hLen * tanLimit + MathF.Max(cc.skinWidth, 0f) + 0.25f;
@@ -912,27 +912,47 @@ namespace UnityEngine
             if (flat.sqrMagnitude > 1e-12f) flags |= Slide(ref pos, flat);
             float moved = MathF.Sqrt((pos.x - before.x) * (pos.x - before.x) + (pos.z - before.z) * (pos.z - before.z));
 
-            // down: the fall asked for plus the step; while grounded, as far as a walkable slope drops over the move
+            // down: the fall asked for plus the step; while grounded, also as far as a walkable slope (or a stair
+            // of one) drops over the move. An edge higher than a step above the feet is not stood on: the capsule
+            // moves off it sideways, just enough to pass it, and goes on down.
             float down = stepUsed + MathF.Max(-v, 0f);
-            float extra = wasGrounded && v <= 0f ? moved * tanLimit + 0.02f : 0f;
-            if (down + extra > 0f)
+            float dropLeft = down + (wasGrounded && v <= 0f ? moved * tanLimit + 0.02f : 0f), dropped = 0f;
+            float feet = startY - half - rad + Gap;
+            for (int i = 0; i < 4 && dropLeft > 1e-6f; i++)
             {
-                if (SweepAll(pos, Vector3.down, down + extra, out var hd))
+                if (!SweepAll(pos, Vector3.down, dropLeft, out var hd))
                 {
-                    var face = PhysicsWorld.SupportNormal(hd.c.shape, hd.p, hd.n);
-                    bool land = hd.t <= down + 1e-5f;
-                    if (!land && face.y >= cosLimit)
-                        land = hd.t <= down + moved * MathF.Max(Tan(face), Tan(hd.n)) + 0.02f;
-                    if (land)
-                    {
-                        pos.y -= hd.t;
-                        flags |= CollisionFlags.Below;
-                        Record(hd, pos, Vector3.down);
-                        if (stepUsed > 0f && face.y < cosLimit && pos.y > startY + 1e-3f) badStep = true;
-                    }
-                    else pos.y -= down;
+                    pos.y -= MathF.Max(0f, down - dropped);
+                    break;
                 }
-                else pos.y -= down;
+                if (hd.n.y < cosLimit && hd.p.y - feet > stepHeight + 1e-3f)
+                {
+                    pos.y -= hd.t;
+                    dropped += hd.t;
+                    dropLeft -= hd.t;
+                    flags |= CollisionFlags.Sides;
+                    Record(hd, pos, Vector3.down);
+                    var away = new Vector3(hd.n.x, 0f, hd.n.z);
+                    float m = away.magnitude;
+                    if (m < 1e-4f) break;
+                    away /= m;
+                    float push = rad * (1f - m) + 1e-3f;
+                    if (SweepAll(pos, away, push, out var hs)) { pos += away * hs.t; break; }
+                    pos += away * push;
+                    continue;
+                }
+                var face = PhysicsWorld.SupportNormal(hd.c.shape, hd.p, hd.n);
+                if (dropped + hd.t > down + 1e-5f && face.y < cosLimit)
+                {
+                    pos.y -= MathF.Max(0f, down - dropped);
+                    break;
+                }
+                pos.y -= hd.t;
+                flags |= CollisionFlags.Below;
+                Record(hd, pos, Vector3.down);
+                // a step may not land on a steep face
+                if (stepUsed > 0f && face.y < cosLimit && pos.y > startY + 1e-3f) badStep = true;
+                break;
             }
             return flags;
         }
