@@ -235,7 +235,7 @@ namespace Bihar
         void Slab(Transform g, Vector3 a, Vector3 b, Material m)
         {
             Vector3 s = new Vector3(Mathf.Abs(b.x - a.x), .18f, Mathf.Abs(b.z - a.z));
-            MeshKit.Block(g, "Landing", s, new Vector3((a.x + b.x) / 2f, a.y - .09f, (a.z + b.z) / 2f), m);
+            MeshKit.Block(g, "Landing", s, new Vector3((a.x + b.x) / 2f, a.y - .09f, (a.z + b.z) / 2f), m, true);
         }
 
         /// <summary>An invisible rail you can't step off.</summary>
