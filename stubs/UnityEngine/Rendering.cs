@@ -221,6 +221,8 @@ namespace UnityEngine
 
         /// Keeps a copy of the block's values.
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties?.Copy();
+        /// Hands the kept values back (the tests read them).
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (block != null) foreach (var kv in block.colors) dest.colors[kv.Key] = kv.Value; }
 
         /// The world box of the mesh's bounds through the transform.
         public virtual Bounds bounds
@@ -328,7 +330,7 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock
     {
-        Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        internal Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : default;
         internal MaterialPropertyBlock Copy() => new MaterialPropertyBlock { colors = new Dictionary<string, Color>(colors) };

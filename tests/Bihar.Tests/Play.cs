@@ -66,6 +66,15 @@ namespace Bihar.Tests
         }
         public void Press(string keys) => Hold(keys, Step);
 
+        /// Holds the keys until the condition holds or the time runs out.
+        public void HoldUntil(string keys, Func<bool> done, float seconds)
+        {
+            var buttons = keys.Split('+').Select(Key).ToArray();
+            foreach (var b in buttons) InputState.Change(b, 1f);
+            for (float t = 0; t < seconds && !done(); t += Step) EngineHost.Frame(Step);
+            foreach (var b in buttons) InputState.Change(b, 0f);
+        }
+
         /// Stands him somewhere, as -spawn does, and lets him settle.
         public void Stand(float x, float z, float yaw, float y = 0.1f)
         {

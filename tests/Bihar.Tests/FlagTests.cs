@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Bihar.Tests
+{
+    /// The command-line flags, run through the built runner as a user runs it.
+    public class FlagTests
+    {
+        static string Run(string flags, string commands)
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+            var play = Path.GetFullPath(Path.Combine(bin.FullName, "../../../../../examples/Play/bin", bin.Parent.Name, bin.Name, "Play.dll"));
+            var p = Process.Start(new ProcessStartInfo("dotnet", $"\"{play}\" {flags}")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+            });
+            p.StandardInput.Write(commands);
+            p.StandardInput.Close();
+            var output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(120_000));
+            return output;
+        }
+
+        /// The numbers of "player (x, y, z)" on each screen line.
+        static float[][] Positions(string output) => output.Split('\n').Where(l => l.StartsWith("t=")).Select(l =>
+        {
+            var s = l.Substring(l.IndexOf("player (") + 8);
+            return s.Substring(0, s.IndexOf(')')).Split(", ").Select(float.Parse).ToArray();
+        }).ToArray();
+
+        [Fact]
+        public void MapStartsTheGallery()
+        {
+            var output = Run("-map Gallery", "wait 0.5\n");
+            Assert.Contains("[Gallery] built", output);
+            Assert.DoesNotContain("[Village]", output);
+            var at = Positions(output)[0];
+            Assert.Equal(-10f, at[0], 1);
+            Assert.Equal(2f, at[2], 1);
+        }
+
+        [Fact]
+        public void SpawnAutointeractAuditAndOpenmapInTheBazaar()
+        {
+            var output = Run("-map FakauliBazaar -spawn -32.75,-3.3,180 -autointeract ChaiCart -autointeractat 1 -audit -openmap", "wait 2\nbogus\n");
+            Assert.Contains("[Audit] solid-by-default added", output);
+            var first = output.Split('\n').First(l => l.StartsWith("t="));
+            Assert.Contains("player (-32.75, 0.0", first);
+            Assert.Contains("₹ 40", first);
+            Assert.Contains("Chaiwala: ", first);
+            Assert.Contains("TOWN MAP", first);
+            Assert.Contains("unknown command: bogus", output);
+        }
+
+        [Fact]
+        public void AutowalkAutojumpLoghitsAndTheTouchscreen()
+        {
+            var output = Run("-spawn 60,0,90 -autowalk 1 -autojump 1.5 -loghits -touchscreen",
+                "wait 1\nwait 0.6\nwait 1\ntouch 230 390 230 390 1\n");
+            var at = Positions(output);
+            Assert.True(at[0][0] > 65f);                    // ran east for the first second
+            Assert.True(at[1][1] > 0.3f);                   // in the air after 1.5 s
+            Assert.Equal(0f, at[2][1], 1);
+            Assert.True(at[3][0] > at[2][0] + 0.8f);        // the on-screen stick walked him on
+            Assert.Contains("[Hit] ", output);
+            Assert.Contains("| Jump |", output);
+        }
+    }
+}
