@@ -59,14 +59,11 @@ namespace UnityEngine
         /// Moves toward the value, closing most of the gap in dampTime.
         public void SetFloat(int id, float value, float dampTime, float deltaTime)
         {
-            float cur = GetFloat(id);
+            floats.TryGetValue(id, out float cur);
             floats[id] = dampTime <= 0f ? value : cur + (value - cur) * (1f - Mathf.Exp(-deltaTime / dampTime));
         }
-        public float GetFloat(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
         public void SetBool(int id, bool value) => bools[id] = value;
-        public bool GetBool(int id) => bools.TryGetValue(id, out var v) && v;
         public void SetInteger(int id, int value) => ints[id] = value;
-        public int GetInteger(int id) => ints.TryGetValue(id, out var v) ? v : 0;
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;

@@ -28,7 +28,7 @@ namespace UnityEngine
     public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     public sealed class SerializeField : Attribute { }
-    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName, fileName; }
+    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName; }
 
     public static class Debug
     {
@@ -337,7 +337,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set { lp = value; Invalidate(); } }
         public Quaternion localRotation { get => lr; set { lr = value.normalized; Invalidate(); } }
         public Vector3 localScale { get => ls; set { ls = value; Invalidate(); } }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 position
         {
             get { Refresh(); return new Vector3(l2w.m03, l2w.m13, l2w.m23); }
@@ -364,9 +363,6 @@ namespace UnityEngine
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { rotation = r; position = p; }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 
         public void Rotate(float x, float y, float z, Space space = Space.Self)
         {
@@ -382,8 +378,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t.parentT) if (t == p) return true;

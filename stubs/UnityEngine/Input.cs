@@ -80,7 +80,7 @@ namespace UnityEngine.InputSystem
                 if (k == Key.None) continue;
                 string s = k.ToString();
                 bool digit = s.StartsWith("Digit");
-                keys[(int)k] = Add(new KeyControl { keyCode = k }, digit ? s.Substring(5) : char.ToLowerInvariant(s[0]) + s.Substring(1),
+                keys[(int)k] = Add(new KeyControl(), digit ? s.Substring(5) : char.ToLowerInvariant(s[0]) + s.Substring(1),
                                    digit ? "digit" + s.Substring(5) : null);
             }
             altKey = Add(new EitherButton(leftAltKey, rightAltKey), "alt");
@@ -115,14 +115,6 @@ namespace UnityEngine.InputSystem
         public KeyControl f5Key => keys[(int)Key.F5];
         public KeyControl f6Key => keys[(int)Key.F6];
         public KeyControl f11Key => keys[(int)Key.F11];
-        public KeyControl digit1Key => keys[(int)Key.Digit1];
-        public KeyControl digit2Key => keys[(int)Key.Digit2];
-        public KeyControl digit3Key => keys[(int)Key.Digit3];
-        public KeyControl digit4Key => keys[(int)Key.Digit4];
-        public KeyControl digit5Key => keys[(int)Key.Digit5];
-        public KeyControl digit6Key => keys[(int)Key.Digit6];
-        public KeyControl digit7Key => keys[(int)Key.Digit7];
-        public KeyControl digit8Key => keys[(int)Key.Digit8];
         /// Either alt key; either ctrl key.
         public ButtonControl altKey { get; }
         public ButtonControl ctrlKey { get; }
@@ -259,7 +251,6 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl
     {
-        public Key keyCode { get; internal set; }
     }
 
     public class Vector2Control : InputControl<Vector2>
