@@ -45,13 +45,13 @@ namespace Bihar.Tests
         [Fact]
         public void SpawnAutointeractAuditAndOpenmapInTheBazaar()
         {
-            var output = Run("-map FakauliBazaar -spawn -32.75,-3.3,180 -autointeract ChaiCart -autointeractat 1 -audit -openmap", "wait 2\nbogus\n");
+            var output = Run("-map FakauliBazaar -spawn -32.75,-3.3,180 -autointeract ChaiCart -autointeractat 1 -audit -openmap", "wait 0.5\nwait 1.5\nbogus\n");
             Assert.Contains("[Audit] solid-by-default added", output);
-            var first = output.Split('\n').First(l => l.StartsWith("t="));
-            Assert.Contains("player (-32.75, 0.0", first);
-            Assert.Contains("₹ 40", first);
-            Assert.Contains("Chaiwala: ", first);
-            Assert.Contains("TOWN MAP", first);
+            var lines = output.Split('\n').Where(l => l.StartsWith("t=")).ToArray();
+            Assert.Contains("player (-32.75, 0.01, -3.30) yaw 180", lines[0]);
+            Assert.Contains("₹ 40", lines[1]);
+            Assert.Contains("Chaiwala: ", lines[1]);
+            Assert.Contains("TOWN MAP", lines[1]);
             Assert.Contains("unknown command: bogus", output);
         }
 

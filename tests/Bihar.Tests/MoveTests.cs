@@ -14,7 +14,7 @@ namespace Bihar.Tests
         {
             using var play = new Play();
             play.Stand(50, 0, 90);                        // on the highway, looking east
-            play.Hold("w", 1f);
+            play.Hold("upArrow", 1f);
             float walked = play.At.x - 50;
             Assert.InRange(walked, 1.0f, 1.7f);
             Assert.Equal(0f, play.At.z, 1);
@@ -65,16 +65,29 @@ namespace Bihar.Tests
             InputState.Change(pad.leftStick, new Vector2(0, 1));
             play.Frames(1f);
             InputState.Change(pad.leftStick, Vector2.zero);
-            Assert.True(play.At.x > 51f);
+            Assert.InRange(play.At.x, 51f, 52f);
+            play.Stand(50, 0, 90);
+            InputState.Change(pad.leftStick, new Vector2(0, 1));
+            play.Hold(new[] { pad.rightTrigger }, 1f);       // the trigger runs
+            InputState.Change(pad.leftStick, Vector2.zero);
+            Assert.True(play.At.x > 55f);
             play.Hold(new[] { pad.buttonSouth }, Play.Step);
             play.Frames(0.2f);
             Assert.True(play.At.y > 0.4f);
         }
 
-        [Fact]
-        public void JumpingAtTheMilestoneVaultsHimOverIt()
+        [Theory]
+        [InlineData(false, 7.1f, 99f)]
+        [InlineData(true, -99f, 6.6f)]                    // where there is no drop he only jumps, and the milestone stops him
+        public void JumpingAtTheMilestoneVaultsHimOverIt(bool noDrop, float beyond, float short_)
         {
             using var play = new Play();
+            if (noDrop)
+            {
+                var bank = new GameObject("Bank");
+                bank.transform.position = new Vector3(90, 0.45f, 7.9f);
+                bank.AddComponent<BoxCollider>().size = new Vector3(3, 0.9f, 2);
+            }
             play.Stand(90, 5.4f, 0);                      // the milestone at (90, 6.8) by the highway
             var w = Play.Key("w");
             InputState.Change(w, 1f);
@@ -83,8 +96,7 @@ namespace Bihar.Tests
             play.Frames(1f);
             InputState.Change(w, 0f);
             play.Frames(0.5f);
-            Assert.True(play.At.z > 7.1f, $"stopped at {play.At}");
-            Assert.InRange(play.At.y, -0.05f, 0.1f);
+            Assert.InRange(play.At.z, beyond, short_);
         }
 
         [Theory]

@@ -21,6 +21,8 @@ namespace Bihar.Tests
         }
 
         static readonly Vector2 StickCentre = new Vector2(0.12f * 1920, 0.22f * 1080);
+        static readonly Vector2 JumpButton = new Vector2(0.925f * 1920, 0.13f * 1080);
+        static readonly Vector2 SneakButton = new Vector2(0.815f * 1920, 0.30f * 1080);
         static readonly Vector2 UseButton = new Vector2(0.925f * 1920, 0.30f * 1080);
         static readonly Vector2 MapButton = new Vector2(0.925f * 1920, 0.67f * 1080);
 
@@ -35,7 +37,14 @@ namespace Bihar.Tests
             play.Stand(50, 0, 90);
             var up = StickCentre + new Vector2(0, 150);
             Touch(play, 0, up, up, 1f);
-            Assert.True(play.At.x > 50.8f);
+            float walked = play.At.x - 50;
+            Assert.True(walked > 0.8f);
+            Touch(play, 1, JumpButton, JumpButton, 0.2f);
+            Assert.True(play.At.y > 0.4f);
+            play.Stand(50, 0, 90);
+            Touch(play, 2, SneakButton, SneakButton, 0.1f);
+            Touch(play, 0, up, up, 1f);
+            Assert.InRange(play.At.x - 50, 0.3f, walked - 0.1f);
 
             var cam = Object.FindFirstObjectByType<FollowCamera>();
             float yaw = cam.yaw;

@@ -38,6 +38,9 @@ namespace Bihar.Tests
             play.Stand(play.At.x, play.At.z, cart.eulerAngles.y + 180);     // his back to it
             Assert.Equal("", play.Prompt);
 
+            play.Stand(13.3f, 167.92f, 329);                // a chair straight ahead, the cart nearer his side
+            Assert.Equal("[E]  Sit", play.Prompt);
+
             Before(play, "ChaiCart", 1.2f);
             Wall(Vector3.Lerp(play.At, cart.position, 0.5f) + Vector3.up, new Vector3(3, 3, 0.2f)).transform.rotation = cart.rotation;
             play.Frames(0.1f);
@@ -137,10 +140,13 @@ namespace Bihar.Tests
             bool ran = false, heard = false;
             float swing = 0;
             var rest = pump.handlePivot.localRotation;
+            var last = rest;
             play.Press("e");
             play.Frames(12f, () =>
             {
-                ran |= pump.water.activeSelf;
+                bool pumping = Quaternion.Angle(last, pump.handlePivot.localRotation) > 3f;   // the handle on a stroke
+                last = pump.handlePivot.localRotation;
+                ran |= pumping && pump.water.activeSelf;
                 heard |= pump.waterSound.isPlaying;
                 swing = Mathf.Max(swing, Quaternion.Angle(rest, pump.handlePivot.localRotation));
             });

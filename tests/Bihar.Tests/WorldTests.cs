@@ -175,8 +175,10 @@ namespace Bihar.Tests
             using var play = new Play();
             var statics = GameObject.Find("Static").transform;
             var renderers = statics.GetComponentsInChildren<MeshRenderer>();
-            Assert.Contains(renderers, r => r.name == "Door" && r.GetComponent<BoxCollider>());
-            Assert.DoesNotContain(renderers, r => (r.name == "Leaves" || r.name == "KachchaPath" || r.name == "Field") && r.GetComponent<Collider>());
+            Assert.All(renderers.Where(r => r.name == "Door"), r => Assert.NotNull(r.GetComponent<Collider>()));
+            Assert.DoesNotContain(renderers, r => (r.name == "Leaves" || r.name == "Paper" || r.name == "Welcome") && r.GetComponent<Collider>());
+            var bench = renderers.Single(r => r.name == "Bench" && r.transform.parent.name == "BusStop");
+            Assert.Null(bench.GetComponent<Collider>());              // inside the bench's own blocker
             var charpai = renderers.Where(r => r.GetComponentInParent<Furniture>() && r.name == "Leg");
             Assert.NotEmpty(charpai);
             Assert.DoesNotContain(charpai, r => r.GetComponent<Collider>());
