@@ -805,6 +805,7 @@ namespace UnityEngine
 
         static readonly List<Collider> near = new List<Collider>(), touched = new List<Collider>();
         static readonly List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
+        static readonly List<Vector3> ways = new List<Vector3>();
         static float half, rad, cosLimit, tanLimit, stepHeight;
         static CharacterController cc;
 
@@ -925,6 +926,24 @@ namespace UnityEngine
                     pos.y -= MathF.Max(0f, down - dropped);
                     break;
                 }
+                if (hd.n.y < cosLimit && hd.c.shape.kind == 2)
+                {
+                    // the steep side of a capsule or sphere is not stood on: the fall asked for goes on down along it
+                    pos.y -= hd.t;
+                    dropped += hd.t;
+                    dropLeft -= hd.t;
+                    flags |= CollisionFlags.Sides;
+                    Record(hd, pos, Vector3.down);
+                    var along = (Vector3.down + hd.n * hd.n.y).normalized;
+                    float fall = down - dropped;
+                    if (fall <= 1e-6f || along.y > -1e-3f) break;
+                    float len = fall / -along.y;
+                    if (SweepAll(pos, along, len, out var hs)) len = hs.t;
+                    pos += along * len;
+                    dropped -= along.y * len;
+                    dropLeft += along.y * len;
+                    continue;
+                }
                 if (hd.n.y < cosLimit && hd.p.y - feet > stepHeight + 1e-3f)
                 {
                     pos.y -= hd.t;
@@ -1014,25 +1033,86 @@ namespace UnityEngine
             return found;
         }
 
-        /// Pushes the capsule out of what it has sunk into (a teleport, something moved onto it).
+        /// Pushes the capsule out of what it has sunk into (a teleport, something moved onto it), all overlaps together:
+        /// each pass takes, of the ways out of each collider it overlaps (the contact normal, radially out of a capsule
+        /// or sphere, a box's faces, up, sideways), the one that leaves the least to do (its length plus the overlap left
+        /// with everything near), never a push downward that passes into something it does not overlap (a floor).
         static void Depenetrate(ref Vector3 pos)
         {
-            for (int pass = 0; pass < 4; pass++)
+            for (int pass = 0; pass < 8; pass++)
             {
-                bool moved = false;
+                float bestCost = float.MaxValue;
+                var best = pos;
                 foreach (var c in near)
                 {
+                    if (Depth(c, pos) <= 0f) continue;
                     Vector3 a = pos - Vector3.up * half, b = pos + Vector3.up * half;
-                    float d = PhysicsWorld.Distance(c.shape, a, b, out _, out _, out var n);
-                    if (d >= rad - 2e-3f) continue;
-                    float push;
-                    if (n.sqrMagnitude < 0.5f) { n = PhysicsWorld.PenetrationNormal(c.shape, a, b, out float core); push = core + rad; }
-                    else push = rad - d;
-                    pos += n * push;
-                    moved = true;
+                    PhysicsWorld.Distance(c.shape, a, b, out _, out _, out var n);
+                    ways.Clear();
+                    if (n.sqrMagnitude > 0.5f) ways.Add(n);
+                    ref var s = ref c.shape;
+                    if (s.kind == 1) { ways.Add(s.ax); ways.Add(-s.ax); ways.Add(s.ay); ways.Add(-s.ay); ways.Add(s.az); ways.Add(-s.az); }
+                    else
+                    {
+                        if (n.sqrMagnitude < 0.5f) n = PhysicsWorld.PenetrationNormal(s, a, b, out _);
+                        var side = new Vector3(n.x, 0f, n.z);
+                        if (side.sqrMagnitude > 1e-8f) ways.Add(side.normalized);
+                        ways.Add(Vector3.up);
+                    }
+                    foreach (var dir in ways)
+                    {
+                        float len = Clearance(s, pos, dir);
+                        if (!(len < float.MaxValue)) continue;
+                        var to = pos + dir * len;
+                        float cost = len;
+                        foreach (var o in near) cost += Depth(o, to);
+                        if (cost >= bestCost || (dir.y < -1e-3f && Blocked(pos, dir, len, c))) continue;
+                        bestCost = cost;
+                        best = to;
+                    }
                 }
-                if (!moved) break;
+                if (bestCost == float.MaxValue) break;
+                pos = best;
             }
+        }
+
+        /// How far the capsule (centre pos) is sunk into c; 0 when clear.
+        static float Depth(Collider c, Vector3 pos)
+        {
+            Vector3 a = pos - Vector3.up * half, b = pos + Vector3.up * half;
+            float d = PhysicsWorld.Distance(c.shape, a, b, out _, out _, out var n);
+            if (d >= rad - 2e-3f) return 0f;
+            if (n.sqrMagnitude < 0.5f && c.shape.kind == 1) { PhysicsWorld.PenetrationNormal(c.shape, a, b, out float core); return core + rad; }
+            return rad - d;
+        }
+
+        /// How far the capsule must move along dir to clear the solid (the distance is convex along a line, so the
+        /// overlap is one stretch of it: bracket its end, then bisect); MaxValue if not within 100 m.
+        static float Clearance(in ColliderShape s, Vector3 pos, Vector3 dir)
+        {
+            Vector3 a = pos - Vector3.up * half, b = pos + Vector3.up * half;
+            float lo = 0f, hi = 0.05f;
+            while (PhysicsWorld.Distance(s, a + dir * hi, b + dir * hi, out _, out _, out _) < rad)
+            {
+                lo = hi;
+                hi *= 2f;
+                if (hi > 100f) return float.MaxValue;
+            }
+            for (int i = 0; i < 24; i++)
+            {
+                float m = 0.5f * (lo + hi);
+                if (PhysicsWorld.Distance(s, a + dir * m, b + dir * m, out _, out _, out _) < rad) lo = m; else hi = m;
+            }
+            return hi;
+        }
+
+        /// Whether moving the capsule along dir by len runs into (or further into) a collider other than the one it leaves.
+        static bool Blocked(Vector3 pos, Vector3 dir, float len, Collider leaving)
+        {
+            Vector3 a = pos - Vector3.up * half, b = pos + Vector3.up * half;
+            foreach (var c in near)
+                if (c != leaving && PhysicsWorld.Sweep(c.shape, a, b, rad, dir, len, true, out _, out _, out _)) return true;
+            return false;
         }
 
         static void Record(in Contact h, Vector3 pos, Vector3 dir)
