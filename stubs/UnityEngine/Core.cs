@@ -72,15 +72,8 @@ namespace UnityEngine
         public static void Destroy(Object o, float t = 0f) { if (o) Engine.Destroy(o, t); }
         public static void DestroyImmediate(Object o) { if (o) Engine.DestroyNow(o); }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            if (original is GameObject g) return Engine.Clone(g, parent) as T;
-            if (original is Component c) return Engine.Clone(c.gameObject, parent).GetComponent(c.GetType()) as T;
-            var copy = (T)original.MemberwiseClone();
-            copy.objectName = original.objectName + "(Clone)";
-            return copy;
-        }
+        /// Copies a GameObject with its children and components; references inside point into the copy.
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original as GameObject, parent) as T;
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object
         {
@@ -88,7 +81,6 @@ namespace UnityEngine
             foreach (var go in Engine.Objects())
             {
                 if (!go.activeInHierarchy) continue;
-                if (go is T t) { list.Add(t); continue; }
                 foreach (var c in go.components) if (c is T ct && !c.destroyed) list.Add(ct);
             }
             return list.ToArray();

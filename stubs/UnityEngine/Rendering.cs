@@ -57,7 +57,7 @@ namespace UnityEngine
     }
 
     /// The primitives' meshes, built once: cube 1 m, sphere 1 m across, cylinder 1 m across with
-    /// its ends at y = +-1, capsule 1 m across and 2 m tall, quad 1 x 1 in XY facing -Z, plane 10 x 10 in XZ.
+    /// its ends at y = +-1, quad 1 x 1 in XY facing -Z.
     internal static class PrimitiveMeshes
     {
         static readonly Dictionary<PrimitiveType, Mesh> cache = new Dictionary<PrimitiveType, Mesh>();
@@ -76,9 +76,7 @@ namespace UnityEngine
                     }
                     break;
                 case PrimitiveType.Quad: b.Quad(Vector3.zero, new Vector3(0.5f, 0, 0), new Vector3(0, 0.5f, 0), Vector3.back); break;
-                case PrimitiveType.Plane: b.Quad(Vector3.zero, new Vector3(5, 0, 0), new Vector3(0, 0, 5), Vector3.up); break;
-                case PrimitiveType.Sphere: b.Round(0f); break;
-                case PrimitiveType.Capsule: b.Round(0.5f); break;
+                case PrimitiveType.Sphere: b.Sphere(); break;
                 case PrimitiveType.Cylinder:
                     const int seg = 20;
                     for (int i = 0; i < seg; i++)
@@ -135,31 +133,24 @@ namespace UnityEngine
                 Tri(k, k + 1, k + 2, normal); Tri(k, k + 2, k + 3, normal);
             }
 
-            /// A UV sphere of radius 0.5 (16 x 12); with `straight` > 0 its halves move apart into a capsule.
-            internal void Round(float straight)
+            /// A UV sphere of radius 0.5, 16 x 12.
+            internal void Sphere()
             {
                 const int lon = 16, lat = 12;
-                var rows = new List<(float phi, float dy)>();
-                for (int j = 0; j <= lat; j++)
-                {
-                    float phi = Mathf.PI * j / lat;
-                    if (straight > 0 && j == lat / 2) rows.Add((phi, straight));
-                    rows.Add((phi, straight > 0 && j >= lat / 2 ? -straight : straight));
-                }
-                for (int r = 0; r < rows.Count; r++)
+                for (int r = 0; r <= lat; r++)
                     for (int i = 0; i <= lon; i++)
                     {
-                        float th = 2f * Mathf.PI * i / lon, s = Mathf.Sin(rows[r].phi);
-                        var d = new Vector3(s * Mathf.Cos(th), Mathf.Cos(rows[r].phi), s * Mathf.Sin(th));
-                        Add(d * 0.5f + Vector3.up * rows[r].dy, d, new Vector2((float)i / lon, 1f - (float)r / (rows.Count - 1)));
+                        float phi = Mathf.PI * r / lat, th = 2f * Mathf.PI * i / lon, s = Mathf.Sin(phi);
+                        var d = new Vector3(s * Mathf.Cos(th), Mathf.Cos(phi), s * Mathf.Sin(th));
+                        Add(d * 0.5f, d, new Vector2((float)i / lon, 1f - (float)r / lat));
                     }
-                for (int r = 0; r < rows.Count - 1; r++)
+                for (int r = 0; r < lat; r++)
                     for (int i = 0; i < lon; i++)
                     {
                         int a = r * (lon + 1) + i, b = a + lon + 1;
                         var o = n[a] + n[a + 1] + n[b] + n[b + 1];
-                        if (rows[r].phi > 0) Tri(a, b, a + 1, o);
-                        if (rows[r + 1].phi < Mathf.PI) Tri(a + 1, b, b + 1, o);
+                        if (r > 0) Tri(a, b, a + 1, o);
+                        if (r < lat - 1) Tri(a + 1, b, b + 1, o);
                     }
             }
         }
@@ -168,17 +159,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        /// The object's own copy of the mesh, made on first use.
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh && !own) { sharedMesh = Instantiate(sharedMesh); own = true; }
-                return sharedMesh;
-            }
-            set { sharedMesh = value; own = false; }
-        }
-        bool own;
     }
 
     public class Renderer : Component
@@ -194,11 +174,6 @@ namespace UnityEngine
         {
             get => shared.Length > 0 ? shared[0] : null;
             set { shared = new[] { value }; instanced = false; }
-        }
-        public Material[] sharedMaterials
-        {
-            get => (Material[])shared.Clone();
-            set { shared = (Material[])value.Clone(); instanced = false; }
         }
         /// This renderer's own copies of its materials, made on first use, as in Unity.
         public Material[] materials
