@@ -32,14 +32,15 @@ namespace Bihar.Tests
         }).ToArray();
 
         [Fact]
-        public void MapStartsTheGallery()
+        public void MapStartsTheGalleryAndAutowalkatWalksABurst()
         {
-            var output = Run("-map Gallery", "wait 0.5\n");
+            var output = Run("-map Gallery -autowalkat 1", "wait 0.5\nwait 1.5\n");
             Assert.Contains("[Gallery] built", output);
             Assert.DoesNotContain("[Village]", output);
-            var at = Positions(output)[0];
-            Assert.Equal(-10f, at[0], 1);
-            Assert.Equal(2f, at[2], 1);
+            var at = Positions(output);
+            Assert.Equal(-10f, at[0][0], 1);
+            Assert.Equal(2f, at[0][2], 1);
+            Assert.InRange(at[1][0] - at[0][0], 0.3f, 1f);   // the walk burst at 1 s
         }
 
         [Fact]
