@@ -41,7 +41,7 @@ namespace UnityEngine
         /// Ends a play: every object goes, time and input start again.
         public static void End()
         {
-            foreach (var go in Engine.Objects().ToList()) if (go && go.transform.parentT == null) Engine.DestroyNow(go);
+            Engine.Unload();
             Engine.Reset();
             SceneManager.ClearHandlers();
             InputSystem.InputSystem.Reset();
@@ -111,10 +111,16 @@ namespace UnityEngine
 
         internal static void Added(MonoBehaviour mb)
         {
+            Track(mb);
+            if (mb.gameObject.activeInHierarchy) Wake(mb);
+        }
+
+        /// Into the frame loop, with its Update and LateUpdate bound once.
+        static void Track(MonoBehaviour mb)
+        {
             mb.update = Bind(mb, "Update");
             mb.lateUpdate = Bind(mb, "LateUpdate");
             scripts.Add(mb);
-            if (mb.gameObject.activeInHierarchy) Wake(mb);
         }
 
         static void Wake(MonoBehaviour mb)
@@ -203,7 +209,7 @@ namespace UnityEngine
             copy.transform.parentT = parent;
             parent?.children.Add(copy.transform);
             foreach (var to in map.Values)
-                if (to is MonoBehaviour mb) { mb.update = Bind(mb, "Update"); mb.lateUpdate = Bind(mb, "LateUpdate"); scripts.Add(mb); }
+                if (to is MonoBehaviour mb) Track(mb);
                 else if (to is Component c && c is not Transform) c.EngineAttach();
             RefreshActive(copy);
             return copy;
