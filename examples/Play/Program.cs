@@ -66,33 +66,40 @@ static bool Run(string[] w)
             Frames(w.Length > 3 ? F(w[3]) : Step, () => InputState.Change(mouse.delta, d));
             return true;
         case "pad":
-            var control = pad.GetChildControl(w[1]);
-            if (control is Vector2Control stick)
-            {
-                InputState.Change(stick, new Vector2(F(w[2]), F(w[3])));
-                Frames(w.Length > 4 ? F(w[4]) : Step);
-                InputState.Change(stick, Vector2.zero);
-            }
-            else Hold(new[] { (ButtonControl)control }, w.Length > 2 ? F(w[2]) : Step);
+            var controls = w[1].Split('+').Select(pad.GetChildControl).ToArray();
+            var sticks = controls.OfType<Vector2Control>().ToArray();
+            int at = sticks.Length > 0 ? 4 : 2;
+            foreach (var stick in sticks) InputState.Change(stick, new Vector2(F(w[2]), F(w[3])));
+            Hold(controls.OfType<ButtonControl>().ToArray(), w.Length > at ? F(w[at]) : Step);
+            foreach (var stick in sticks) InputState.Change(stick, Vector2.zero);
             return true;
         case "touch":
             var ts = Touchscreen.current ?? throw new ArgumentException("no touchscreen: start with -touchscreen");
-            var touch = ts.touches[0];
-            var from = new Vector2(F(w[1]), F(w[2]));
-            var to = w.Length > 4 ? new Vector2(F(w[3]), F(w[4])) : from;
-            float secs = F(w[w.Length > 4 ? 5 : 3]);
+            // one finger a part, parts split by " + ": X Y [X2 Y2], the first with the seconds
+            var parts = string.Join(' ', w.Skip(1)).Split(" + ").Select(p => p.Split(' ')).ToArray();
+            var touches = ts.touches.Take(parts.Length).ToArray();
+            var from = parts.Select(p => new Vector2(F(p[0]), F(p[1]))).ToArray();
+            var to = parts.Select((p, f) => p.Length > 3 ? new Vector2(F(p[2]), F(p[3])) : from[f]).ToArray();
+            var last = from.ToArray();
+            float secs = F(parts[0][parts[0].Length > 3 ? 4 : 2]);
             int n = Math.Max(1, (int)MathF.Round(secs / Step)), i = 0;
-            InputState.Change(touch.touchId, 1);
-            InputState.Change(touch.press, 1f);
-            var last = from;
+            for (int f = 0; f < touches.Length; f++)
+            {
+                InputState.Change(touches[f].touchId, f + 1);
+                InputState.Change(touches[f].press, 1f);
+            }
             Frames(secs, () =>
             {
-                var p = Vector2.Lerp(from, to, n > 1 ? (float)i++ / (n - 1) : 1f);
-                InputState.Change(touch.position, p);
-                InputState.Change(touch.delta, p - last);
-                last = p;
+                float k = n > 1 ? (float)i++ / (n - 1) : 1f;
+                for (int f = 0; f < touches.Length; f++)
+                {
+                    var p = Vector2.Lerp(from[f], to[f], k);
+                    InputState.Change(touches[f].position, p);
+                    InputState.Change(touches[f].delta, p - last[f]);
+                    last[f] = p;
+                }
             });
-            InputState.Change(touch.press, 0f);
+            foreach (var touch in touches) InputState.Change(touch.press, 0f);
             Frames(Step);
             return true;
     }

@@ -69,5 +69,15 @@ namespace Bihar.Tests
             Assert.Contains("[Hit] ", output);
             Assert.Contains("| Jump |", output);
         }
+
+        [Fact]
+        public void TheStickRunsWithTheTriggerInOnePadCommandAndWithASecondFingerOnRun()
+        {
+            var output = Run("-spawn 50,0,90 -touchscreen", "pad leftStick 0 1 1\nwait 1\npad leftStick+rightTrigger 0 1 1\nwait 1\n" +
+                "touch 230 350 1\nwait 1\ntouch 230 350 1 + 1575 140\n");
+            var x = Positions(output).Select(p => p[0]).ToArray();
+            Assert.True(x[2] - x[1] > 5 * (x[0] - 50));      // the trigger runs
+            Assert.True(x[6] - x[5] > 5 * (x[4] - x[3]));    // the second finger holds Run
+        }
     }
 }
