@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 
 namespace Bihar.Tests
@@ -58,6 +59,13 @@ namespace Bihar.Tests
             Assert.True(play.Player.Busy);
             Assert.Equal("Move to get up", play.Prompt);
             Assert.True(Vector3.Distance(play.At, seat.position) < 0.1f);
+
+            var cam = Object.FindFirstObjectByType<FollowCamera>();
+            float yaw = cam.yaw;
+            InputState.Change(Gamepad.current.rightStick, new Vector2(1, 0));
+            play.Frames(0.5f);
+            InputState.Change(Gamepad.current.rightStick, Vector2.zero);
+            Assert.Equal(yaw + 0.5f * cam.padSensitivity, cam.yaw, 0);    // seated, the stick's look is not pulled back
             play.Hold("w", 1f);
             Assert.False(play.Player.Busy);
             Assert.Equal(0.3f, play.At.y, 1);              // back on the plinth

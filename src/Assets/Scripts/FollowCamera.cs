@@ -80,6 +80,7 @@ namespace Bihar
             if (pad != null)
             {
                 Vector2 d = pad.rightStick.ReadValue() * padSensitivity * Time.deltaTime;
+                if (d.sqrMagnitude > 0f) lastLook = Time.time;
                 yaw += d.x;
                 pitch = Mathf.Clamp(pitch - d.y, -20f, 70f);
             }
