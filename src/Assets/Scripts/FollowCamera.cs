@@ -14,7 +14,7 @@ namespace Bihar
         public float pitch = 12f;
         public float mouseSensitivity = 0.12f;
         public float padSensitivity = 140f;
-        public LayerMask collisionMask = ~((1 << 2) | (1 << 6));
+        public LayerMask collisionMask = ~((1 << 2) | (1 << PropSet.BlockerLayer));
         public float yaw;
 
         float currentDistance;

@@ -123,7 +123,7 @@ namespace Bihar
         }
         /// <summary>True when nothing on the line-of-sight layers lies between the points.</summary>
         public static bool LineClear(Vector3 a, Vector3 b)
-            => !Physics.Linecast(a, b, ~((1 << 2) | (1 << 6)), QueryTriggerInteraction.Ignore);
+            => !Physics.Linecast(a, b, ~((1 << 2) | (1 << PropSet.BlockerLayer)), QueryTriggerInteraction.Ignore);
 
         static bool Clear(Vector3 feet, float r, float h)
             => !Physics.CheckCapsule(feet + Vector3.up * (r + StepIgnore), feet + Vector3.up * (h - r), r * 1.08f,

@@ -94,7 +94,7 @@ namespace Bihar
             c.farClipPlane = 400f;
             c.clearFlags = CameraClearFlags.SolidColor;
             c.backgroundColor = new Color(0.55f, 0.65f, 0.45f);
-            c.cullingMask = ~((1 << 2) | (1 << 5) | (1 << 6));   // everything except Ignore Raycast, UI and layer 6
+            c.cullingMask = ~((1 << 2) | (1 << 5) | (1 << PropSet.BlockerLayer));   // everything except Ignore Raycast, UI and the blockers
             var d = go.AddComponent<UniversalAdditionalCameraData>();
             d.renderShadows = false;
             d.renderPostProcessing = false;

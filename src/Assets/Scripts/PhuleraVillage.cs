@@ -179,7 +179,7 @@ namespace Bihar
                 float r = i * Mathf.PI / 4f;
                 MeshKit.Block(tw, "TopRail", new Vector3(0.035f, 0.7f, .035f), new Vector3(Mathf.Cos(r) * 1.0f, lidY + 0.35f, Mathf.Sin(r) * 1.0f), mats.metal, false, false);
             }
-            var barrier = new GameObject("HatchBlocker") { layer = 6 };            // round barrier round the hatch
+            var barrier = new GameObject("HatchBlocker") { layer = PropSet.BlockerLayer };            // round barrier round the hatch
             barrier.transform.SetParent(tw, false);
             barrier.transform.localPosition = new Vector3(0, lidY + 0.6f, 0);
             var tbc = barrier.AddComponent<CapsuleCollider>();
@@ -241,7 +241,7 @@ namespace Bihar
         /// <summary>An invisible rail you can't step off.</summary>
         static void Wall(Transform g, Vector3 floor, float yaw, float length)
         {
-            var w = new GameObject("GuardWall") { layer = 6 };
+            var w = new GameObject("GuardWall") { layer = PropSet.BlockerLayer };
             w.transform.SetParent(g, false);
             w.transform.localPosition = floor + Vector3.up * 0.55f;
             w.transform.localRotation = Quaternion.Euler(0, yaw, 0);
@@ -276,7 +276,7 @@ namespace Bihar
                 for (int i = 0; i < wallSeg; i++)
                 {
                     float t = (i + .5f) / wallSeg;
-                    var w = new GameObject("GuardWall") { layer = 6 };
+                    var w = new GameObject("GuardWall") { layer = PropSet.BlockerLayer };
                     w.transform.SetParent(g, false);
                     w.transform.localPosition = Vector3.Lerp(a, b, t) + side * s * 1.06f + Vector3.up * 0.45f;
                     w.transform.localRotation = rot;
@@ -477,7 +477,7 @@ namespace Bihar
                 var leaf = MeshKit.Part(t, "Leaves", Quad(), crown, fork + new Vector3(R(-1, 1), R(.2f, .8f), R(-1, 1)) * height * .15f, new Vector3(leafH, leafH, 1), false, true);
                 leaf.transform.localRotation = Quaternion.Euler(R(-60, 60), R(0, 360), R(0, 360));
             }
-            var blocker = new GameObject("TrunkBlocker") { layer = 6 };   // round barrier round the bole
+            var blocker = new GameObject("TrunkBlocker") { layer = PropSet.BlockerLayer };   // round barrier round the bole
             blocker.transform.SetParent(t, false);
             blocker.transform.localPosition = Vector3.up * 1.0f;
             var bc = blocker.AddComponent<CapsuleCollider>();

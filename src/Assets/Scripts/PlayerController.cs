@@ -880,7 +880,7 @@ namespace Bihar
 
         enum PerformPhase { Approach, SitDown, Act, Leave }
 
-        const int LandLayer = 6;
+        const int LandLayer = PropSet.BlockerLayer;
         const int WorldMask = ~((1 << 2) | (1 << LandLayer));
 
         readonly System.Collections.Generic.List<Vector3> path = new System.Collections.Generic.List<Vector3>();

@@ -80,7 +80,7 @@ namespace Bihar
             float t = 2f;
             void Wall(Vector3 p, Vector3 size)
             {
-                var w = new GameObject("Edge") { layer = Bihar.PropSet.BlockerLayer };
+                var w = new GameObject("Edge") { layer = PropSet.BlockerLayer };
                 w.transform.SetParent(root, false);
                 w.transform.localPosition = p;
                 var bc = w.AddComponent<BoxCollider>();
@@ -117,7 +117,7 @@ namespace Bihar
             Physics.SyncTransforms();
             var volumes = new System.Collections.Generic.List<Bounds>();
             foreach (var c in root.GetComponentsInChildren<Collider>())
-                if (c.gameObject.layer == Bihar.PropSet.BlockerLayer) volumes.Add(c.bounds);
+                if (c.gameObject.layer == PropSet.BlockerLayer) volumes.Add(c.bounds);
             foreach (var mf in root.GetComponentsInChildren<MeshFilter>())
             {
                 var go = mf.gameObject;
@@ -177,7 +177,7 @@ namespace Bihar
             Physics.SyncTransforms();
             var volumes = new System.Collections.Generic.List<Bounds>();
             foreach (var c in root.GetComponentsInChildren<Collider>())
-                if (c.gameObject.layer == Bihar.PropSet.BlockerLayer) volumes.Add(c.bounds);
+                if (c.gameObject.layer == PropSet.BlockerLayer) volumes.Add(c.bounds);
 
             var floating = new System.Collections.Generic.List<string>();
             int passThrough = 0;
