@@ -121,8 +121,8 @@ namespace Bihar
             MeshKit.Block(g, "NoticeBoard", new Vector3(1.75f, 2.2f, .05f), new Vector3(5.7f, 1.35f, z), mats.tank, false);
             for (int i = 0; i < 9; i++)     // slips stapled to the panchayat board
                 MeshKit.Block(g, "Paper", new Vector3(
-                        Random(0.22f, 0.34f), Random(0.28f, 0.4f), 0.01f),
-                    new Vector3(5.1f + (i % 3) * 0.55f + Random(-.06f, .06f), 2.15f - (i / 3) * .42f, z - .03f),
+                        R(0.22f, 0.34f), R(0.28f, 0.4f), 0.01f),
+                    new Vector3(5.1f + (i % 3) * 0.55f + R(-.06f, .06f), 2.15f - (i / 3) * .42f, z - .03f),
                     mats.white, false);
             float zPara = 0.77f;                                                                  // side annex, own roof line
             Panel(g, "panchayat_jansunwai", new Vector3(-5.35f, 1.65f, zPara), 1.3f, 0.75f);        // जनसुनवाई
@@ -139,8 +139,6 @@ namespace Bihar
             MeshKit.Cyl(g, "YellowPost", .18f, .42f, new Vector3(-1.9f, .08f, -3.1f), chalk);
             MeshKit.Cyl(g, "YellowPostStub", .04f, .28f, new Vector3(-1.9f, .5f, -3.1f), chalk, false);
         }
-
-        float Random(float a, float b) => R(a, b);
 
         /// <summary>Water tower: a round reservoir on four columns with tie-beams, a railed gallery, a ladder to the lid, seats on top, and steel steps up from the ground.</summary>
         void WaterTank(Vector3 t)
@@ -396,7 +394,7 @@ namespace Bihar
             for (int i = 0; i < 26; i++)
             {
                 bool dead = i >= 22;
-                float yaw = dead ? R(55, 80) : R(SpawnYaw, 35);
+                float yaw = dead ? R(55, 80) : R(-40, 35);
                 float reach = dead ? R(1.8f, 2.4f) : R(2.4f, 3.3f);
                 var f = new GameObject("Frond"); f.transform.SetParent(g, false); f.transform.localPosition = tip;
                 f.transform.localRotation = Quaternion.Euler(yaw, i * (360f / 22f) + R(-8, 8), 0);
@@ -569,7 +567,7 @@ namespace Bihar
             Marker(new Vector3(19, 0, 15), "Lane houses (row)", new Color(1f, .85f, .3f));
             GalleryItem("Panchayat office", new Vector3(42, 0, 16), 0, 14, 8, v => PanchayatOffice(v + new Vector3(-.25f, 0, -3)));
             GalleryItem("Paani tanki", new Vector3(63, 0, 16), 0, 13.5f, 7, v => WaterTank(v + new Vector3(-3.6f, 0, 0)));
-            GalleryItem("Hand pump", new Vector3(80, 0, 11), 0, LaneHalf, LaneHalf, v => HandPump(v));
+            GalleryItem("Hand pump", new Vector3(80, 0, 11), 0, 1.6f, 1.6f, v => HandPump(v));
             GalleryItem("Chai stall", new Vector3(92, 0, 13), 0, 4.5f, 6, v => ChaiStall(v), true);
             GalleryItem("Bus stop", new Vector3(108, 0, 12), 0, 7, 3.2f, v => BusStop(v + new Vector3(0, 0, -.8f)));
             GalleryItem("Mandir", new Vector3(124, 0, 14), 0, 7, 7, v => Temple(v, .75f, mats.templeRed ? mats.templeRed : mats.pinkWash));
@@ -623,7 +621,7 @@ namespace Bihar
         {
             var g = new GameObject("LaneHouse").transform;
             g.SetParent(houseParent ? houseParent : staticRoot, false);
-            float depth = depthArg > 0 ? depthArg : R(7, MainLaneX);
+            float depth = depthArg > 0 ? depthArg : R(7, 8.5f);
             float front = lz + side * ((halfArg > 0 ? halfArg : LaneHalf) + .05f);
             float cx = x0 + w / 2, cz = front + side * depth / 2;
             float toward = -side;
@@ -775,7 +773,7 @@ namespace Bihar
             MeshKit.Block(g, "TulsiTop", new Vector3(.8f, .08f, .8f), new Vector3(-1, .94f, -1.2f), mats.whitewash ? mats.whitewash : mats.white, false, true);
             for (int i = 0; i < 6; i++)
                 MeshKit.Part(g, "Tulsi", MeshKit.Sphere(), mats.leaves[0], new Vector3(-1 + R(-.15f, .15f), 1.15f + i * .07f, -1.2f + R(-.15f, .15f)), Vector3.one * R(.18f, .28f), false, true);
-            HandPump(c + new Vector3(-5.8f, 0, LaneHalf));
+            HandPump(c + new Vector3(-5.8f, 0, 1.6f));
             foreach (var mp in new[] { new Vector3(-2.6f, 0, -2.8f), new Vector3(-2f, 0, -3.3f) })
             {
                 MeshKit.Cyl(g, "Moodha", .22f, .42f, mp, mats.thatch ? mats.thatch : mats.wood, true);
@@ -849,7 +847,7 @@ namespace Bihar
                 MeshKit.Block(g, "Diamond", new Vector3(.12f, .12f, .02f), new Vector3(-.6f + i * .3f, 2.78f, gateZ - .04f), purple, false, true).transform.localRotation = Quaternion.Euler(0, 0, 45);
             for (int i = 0; i < 2; i++)
                 MeshKit.Block(g, "Star", new Vector3(.22f, .22f, .02f), new Vector3(0, 3.25f, gateZ - .04f), mats.goods[2], false, true).transform.localRotation = Quaternion.Euler(0, 0, i * 45);
-            foreach (float x in new[] { -1.6f, LaneHalf })
+            foreach (float x in new[] { -1.6f, 1.6f })
             {
                 MeshKit.Block(g, "Niche", new Vector3(.36f, .42f, .03f), new Vector3(x, 1.85f, gateZ - .03f), mats.whitewash ? mats.whitewash : mats.white, false, true);
                 MeshKit.Part(g, "NicheArch", MeshKit.Sphere(), mats.whitewash ? mats.whitewash : mats.white, new Vector3(x, 2.06f, gateZ - .03f), new Vector3(.36f, .3f, .03f), false, true);
@@ -858,7 +856,7 @@ namespace Bihar
             MeshKit.Block(g, "Platform", new Vector3(W + 1, .12f, 2.2f), new Vector3(0, .06f, -hd - 1.4f), mats.concrete, false, false);
             MeshKit.Block(g, "DrainLip", new Vector3(W - 5, .45f, .5f), new Vector3(-hw + (W - 5) / 2 - 2.5f, .22f, -hd - .7f), mats.concrete, true, true);
             MeshKit.Block(g, "Drain", new Vector3(W, .04f, .35f), new Vector3(0, .01f, -hd - 2.7f), mats.darkConcrete, false, false);
-            Use(g, "PradhanGate", new Vector3(0, 0, gateZ - 1.1f), 0, "Knock (Pradhan ji ka ghar)", 0, 1, 2.5f, "Andar se awaaz: \"Kaun hai?\"", LaneHalf, null);
+            Use(g, "PradhanGate", new Vector3(0, 0, gateZ - 1.1f), 0, "Knock (Pradhan ji ka ghar)", 0, 1, 2.5f, "Andar se awaaz: \"Kaun hai?\"", 1.6f, null);
         }
 
         void Charpai(Transform parent, Vector3 p, float yaw)
@@ -890,7 +888,7 @@ namespace Bihar
                 MeshKit.Block(g, "Step", new Vector3(2.4f, .2f, .4f), new Vector3(0, .1f + i * .2f, -3.7f + i * .4f), mats.concrete, false, true);
             MeshKit.Block(g, "Sanctum", new Vector3(3.6f, 3.2f, 3.6f), new Vector3(0, 2.2f, .6f), paint, true, true);
             MeshKit.Block(g, "Doorway", new Vector3(1, 1.9f, .05f), new Vector3(0, 1.55f, -1.22f), mats.interior, false, true);
-            MeshKit.Block(g, "Porch", new Vector3(3.2f, .15f, LaneHalf), new Vector3(0, 3, -1.9f), paint, false, true);
+            MeshKit.Block(g, "Porch", new Vector3(3.2f, .15f, 1.6f), new Vector3(0, 3, -1.9f), paint, false, true);
             foreach (float x in new[] { -1.4f, 1.4f })
                 MeshKit.Cyl(g, "PorchPillar", .12f, 2.4f, new Vector3(x, .6f, -2.5f), paint, false);
             // Shikhara: tiers narrowing upward, every other one turned.
@@ -1011,7 +1009,7 @@ namespace Bihar
             Placed(new Vector3(-36, 0, 40.5f), 0, 8, 8, v => KhaatTree(v));
             Placed(new Vector3(-37.5f, 0, 128.5f), 90, 14, 8, v => PanchayatOffice(v + new Vector3(-.25f, 0, -3)));
             Placed(new Vector3(-43, 0, 157.9f), -90, 13.5f, 7, v => WaterTank(v + new Vector3(-3.6f, 0, 0)));
-            Placed(new Vector3(-18.5f, 0, 131), 0, LaneHalf, LaneHalf, v => HandPump(v));
+            Placed(new Vector3(-18.5f, 0, 131), 0, 1.6f, 1.6f, v => HandPump(v));
             Placed(new Vector3(-37.5f, 0, 184.5f), 0, 7, 7, v => Temple(v, .75f, mats.templeRed ? mats.templeRed : mats.pinkWash));
             Placed(new Vector3(-77.5f, 0, 86.5f), 0, 14, 3, v => DungCakes(v + new Vector3(-6.5f, 0, 0)));
             Placed(new Vector3(-74, 0, 148), 0, 22, 15, v => Pond(v));
@@ -1210,7 +1208,7 @@ namespace Bihar
                     while (x < len - 3.5f)
                     {
                         float w = R(4.5f, 8f);
-                        float depth = R(7, MainLaneX);
+                        float depth = R(7, 8.5f);
                         if (x + w > len - 2) break;
                         float near = side * (r.half + .05f);
                         float far = side * (r.half + .05f + depth);
@@ -1257,7 +1255,7 @@ namespace Bihar
                     }
                 if (best > 45) continue;
                 var toRoad = (nearest - c).normalized;
-                float w = R(5, MainLaneX);
+                float w = R(5, 8.5f);
                 float depth = R(6.5f, 9);
                 var frame = new GameObject("Infill house").transform;
                 Vector2 Lw(float lx, float lz)
@@ -1364,7 +1362,7 @@ namespace Bihar
             MeshKit.Block(g, "Chabutra", new Vector3(6.5f, .55f, 5), new Vector3(0, .275f, 0), brick, true, true);
             MeshKit.Block(g, "Top", new Vector3(6.6f, .06f, 5.1f), new Vector3(0, .58f, 0), mats.concrete, false, true);
             for (int i = 0; i < 2; i++)
-                MeshKit.Block(g, "Step", new Vector3(LaneHalf, .18f, .35f), new Vector3(1.5f, .09f + i * .18f, -2.85f + i * .3f), brick, false, true);
+                MeshKit.Block(g, "Step", new Vector3(1.6f, .18f, .35f), new Vector3(1.5f, .09f + i * .18f, -2.85f + i * .3f), brick, false, true);
             MeshKit.Part(g, "Shrine", MeshKit.Sphere(), mats.tarpOrange, new Vector3(-.9f, .75f, -.2f), new Vector3(.3f, .35f, .25f), false, true);
             Tree(p + new Vector3(0, .55f, .4f), 13);
             Use(g, "Chabutra", new Vector3(-1.5f, .15f, -2.2f), 180, "Sit on the chabutra", 0, 4, 0f, null, 1.5f, null);
