@@ -39,20 +39,20 @@ namespace Bihar
             player = GetComponent<PlayerController>();
             Hud.Get();
             // Debug spawn: -spawn x,z,yaw,height  (e.g. -spawn 514,-482,121)
-            var a0 = System.Environment.GetCommandLineArgs();
-            for (int i = 0; i < a0.Length - 1; i++)
+            var args = System.Environment.GetCommandLineArgs();
+            for (int i = 0; i < args.Length - 1; i++)
             {
-                if (a0[i] == "-autointeract") autoInteract = a0[i + 1];
-                if (a0[i] == "-autointeractat" && float.TryParse(a0[i + 1], out var aa)) autoAt = aa;
-                if (a0[i] == "-spawn" && !spawnUsed && (AutoCapture.StartMap() ?? "Phulera") == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name)
+                if (args[i] == "-autointeract") autoInteract = args[i + 1];
+                if (args[i] == "-autointeractat" && float.TryParse(args[i + 1], out var at)) autoAt = at;
+                if (args[i] == "-spawn" && !spawnUsed && (AutoCapture.StartMap() ?? "Phulera") == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name)
                 {
-                    var p = System.Array.ConvertAll(a0[i + 1].Split(','), float.Parse);
+                    var p = System.Array.ConvertAll(args[i + 1].Split(','), float.Parse);
                     var cc = GetComponent<CharacterController>();
                     cc.enabled = false;
                     transform.SetPositionAndRotation(new Vector3(p[0], p.Length > 3 ? p[3] : 0.1f, p[1]), Quaternion.Euler(0, p.Length > 2 ? p[2] : 0, 0));
                     cc.enabled = true;
-                    var fc0 = Object.FindFirstObjectByType<FollowCamera>();
-                    if (fc0) fc0.yaw = p.Length > 2 ? p[2] : 0;
+                    var fc = Object.FindFirstObjectByType<FollowCamera>();
+                    if (fc) fc.yaw = p.Length > 2 ? p[2] : 0;
                 }
             }
             if ((AutoCapture.StartMap() ?? "Phulera") == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name) spawnUsed = true;
@@ -180,8 +180,8 @@ namespace Bihar
                     float t = i / 44100f;
                     float env = Mathf.Exp(-t * 14f);
                     float s = Mathf.Sin(t * 2f * Mathf.PI * 1568f) * env;
-                    float early = t > 0.09f ? Mathf.Sin(t * 2f * Mathf.PI * 2093f) * Mathf.Exp(-(t - 0.09f) * 9f) : 0f;
-                    data[i] = (s + early) * 0.35f;
+                    float second = t > 0.09f ? Mathf.Sin(t * 2f * Mathf.PI * 2093f) * Mathf.Exp(-(t - 0.09f) * 9f) : 0f;
+                    data[i] = (s + second) * 0.35f;
                 }
                 coin = AudioClip.Create("coin", n, 1, 44100, false);
                 coin.SetData(data, 0);

@@ -103,8 +103,8 @@ namespace Bihar
             if (!done) return null;   // open set exhausted: start and goal aren't connected on the grid
 
             var cells = new List<(int i, int j)>();
-            var cur2 = goal;
-            while (cur2 != start) { cells.Add(cur2); cur2 = came[cur2.i, cur2.j]; }
+            var cell = goal;
+            while (cell != start) { cells.Add(cell); cell = came[cell.i, cell.j]; }
             cells.Reverse();
 
             // drop cells the capsule can skip: a cell is only kept when the last
@@ -139,11 +139,11 @@ namespace Bihar
                                         d / len, len, Mask, QueryTriggerInteraction.Ignore);
         }
 
-        static bool Blocked(int i, int k, ref Grid grid)
+        static bool Blocked(int i, int j, ref Grid grid)
         {
-            if (grid.state[i, k] == 0)
-                grid.state[i, k] = Clear(new Vector3(grid.min.x + i * Cell, grid.y, grid.min.z + k * Cell), grid.radius, grid.height) ? (sbyte)1 : (sbyte)2;
-            return grid.state[i, k] == 2;
+            if (grid.state[i, j] == 0)
+                grid.state[i, j] = Clear(new Vector3(grid.min.x + i * Cell, grid.y, grid.min.z + j * Cell), grid.radius, grid.height) ? (sbyte)1 : (sbyte)2;
+            return grid.state[i, j] == 2;
         }
         static (int i, int j) CellOf(Vector3 p, ref Grid grid)
             => (Mathf.Clamp(Mathf.RoundToInt((p.x - grid.min.x) / Cell), 0, grid.nx - 1), Mathf.Clamp(Mathf.RoundToInt((p.z - grid.min.z) / Cell), 0, grid.nz - 1));

@@ -136,10 +136,10 @@ namespace Bihar
             bigPanel.pivot = new Vector2(0.5f, 0.5f);
             bigPanel.anchoredPosition = Vector2.zero;
 
-            var view2 = new GameObject("View").AddComponent<RawImage>();
-            view2.transform.SetParent(bigPanel, false);
-            view2.texture = bigRT;
-            var vr = view2.rectTransform;
+            var bigView = new GameObject("View").AddComponent<RawImage>();
+            bigView.transform.SetParent(bigPanel, false);
+            bigView.texture = bigRT;
+            var vr = bigView.rectTransform;
             vr.anchorMin = vr.anchorMax = new Vector2(0.5f, 0f);
             vr.pivot = new Vector2(0.5f, 0f);
             vr.anchoredPosition = new Vector2(0f, 8f);

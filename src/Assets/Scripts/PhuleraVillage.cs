@@ -105,8 +105,8 @@ namespace Bihar
             MeshKit.Block(g, "ChajjaMainEdge", new Vector3(9.4f, 0.14f, .05f), new Vector3(3.4f, 2.72f, -.85f), mustard, false);
             MeshKit.Block(g, "ChajjaAnnex", new Vector3(5.9f, .08f, .65f), new Vector3(-3.75f, 2.4f, -.02f), mats.concrete, false);
             MeshKit.Block(g, "ChajjaAnnexEdge", new Vector3(5.9f, 0.12f, .05f), new Vector3(-3.75f, 2.4f, -.36f), mustard, false); // mustard edge strip
-            foreach (var pz in new[] { (7f, 4f), (-1f, 4f), (-6.5f, 3.4f) })                      // painted pillars
-                MeshKit.Block(g, "Pillar", new Vector3(0.36f, pz.Item2, 0.36f), new Vector3(pz.Item1, pz.Item2 / 2f, pz.Item1 < -2f ? 0.65f : -0.06f), mustard, false);
+            foreach (var (x, h) in new[] { (7f, 4f), (-1f, 4f), (-6.5f, 3.4f) })                      // painted pillars
+                MeshKit.Block(g, "Pillar", new Vector3(0.36f, h, 0.36f), new Vector3(x, h / 2f, x < -2f ? 0.65f : -0.06f), mustard, false);
             float z = -0.03f;
             Panel(g, "panchayat_main", new Vector3(1.55f, 3.33f, z), 4.3f, 1.17f);     // "लाभार्थी सुनवाई"
             MeshKit.Block(g, "Ventilator", new Vector3(0.75f, 0.32f, .05f), new Vector3(4.15f, 3.55f, z), mats.metal, false);
@@ -217,8 +217,8 @@ namespace Bihar
             Wall(tw, new Vector3(6.6f, Gy, 1.5f), 0, 8);
             Wall(tw, new Vector3(5.9f, Gy, .5f), 0, 6.6f);
             foreach (float px in new[] { 9.7f, 10.45f })
-                foreach (float pzz in new[] { -.75f, 1.4f })
-                    MeshKit.Block(tw, "Column", new Vector3(.22f, Gy, .22f), new Vector3(px, Gy / 2, pzz), m);
+                foreach (float pz in new[] { -.75f, 1.4f })
+                    MeshKit.Block(tw, "Column", new Vector3(.22f, Gy, .22f), new Vector3(px, Gy / 2, pz), m);
             for (float bx = 3.4f; bx < 9.2f; bx += 1.15f)
             {
                 MeshKit.Block(tw, "BridgeRail", new Vector3(.035f, .95f, .035f), new Vector3(bx, Gy + 0.48f, 1.48f), mats.metal, false, false);
@@ -399,7 +399,7 @@ namespace Bihar
                 var f = new GameObject("Frond"); f.transform.SetParent(g, false); f.transform.localPosition = tip;
                 f.transform.localRotation = Quaternion.Euler(yaw, i * (360f / 22f) + R(-8, 8), 0);
                 var mesh = FrondMesh(reach, 0.85f, dead ? .1f : R(.35f, .7f));
-                var mr = f.AddComponent<MeshFilter>(); mr.sharedMesh = mesh;
+                var mf = f.AddComponent<MeshFilter>(); mf.sharedMesh = mesh;
                 var rend = f.AddComponent<MeshRenderer>(); rend.sharedMaterial = frond;
                 if (dead)       // same shader, faded tint
                 {
@@ -430,10 +430,10 @@ namespace Bihar
                     t[k] = j; t[k + 1] = j + 2; t[k + 2] = j + 1; t[k + 3] = j + 1; t[k + 4] = j + 2; t[k + 5] = j + 3;
                 }
             }
-            var me = new Mesh { name = "frond", vertices = v, uv = uv, triangles = t };
-            me.RecalculateNormals(); me.RecalculateBounds(); me.RecalculateTangents();
-            frondCache[key] = me;
-            return me;
+            var mesh = new Mesh { name = "frond", vertices = v, uv = uv, triangles = t };
+            mesh.RecalculateNormals(); mesh.RecalculateBounds(); mesh.RecalculateTangents();
+            frondCache[key] = mesh;
+            return mesh;
         }
 
         void Tree(Vector3 p, float height)
@@ -458,13 +458,13 @@ namespace Bihar
                 var branch = MeshKit.Cyl(t, "Branch", r * .45f, len, Vector3.zero, bark, false);
                 branch.transform.localRotation = Quaternion.FromToRotation(Vector3.up, dir);
                 branch.transform.localPosition = fork + dir * (len / 2);
-                var tipp = fork + dir * len;
+                var tip = fork + dir * len;
                 const int leavesPer = 30;                  // round clump per limb
                 for (int j = 0; j < leavesPer; j++)
                 {
                     var off = new Vector3(R(-1, 1), R(-.35f, .5f), R(-1, 1)) * height * .16f;
                     float leafH = height * R(.09f, .14f);
-                    var leaf = MeshKit.Part(t, "Leaves", Quad(), crown, tipp + off, new Vector3(leafH, leafH, 1), false, true);
+                    var leaf = MeshKit.Part(t, "Leaves", Quad(), crown, tip + off, new Vector3(leafH, leafH, 1), false, true);
                     leaf.transform.localRotation = Quaternion.Euler(R(-60, 60), R(0, 360), R(0, 360));
                 }
             }
@@ -519,7 +519,7 @@ namespace Bihar
         void VillagePoles()
         {
             // Poles along the road, 30 m apart, with three wires between them.
-            var spans = new System.Collections.Generic.List<Vector3>();
+            var spans = new List<Vector3>();
             for (float x = -60; x <= 60; x += 30)
             {
                 MeshKit.Cyl(staticRoot, "Pole", .12f, 8, new Vector3(x, 0, -12.6f), mats.concrete);

@@ -486,14 +486,14 @@ namespace Bihar
             var route = cc.enabled
                 ? LocalPath.Find(pathStart, entry, cc.radius, cc.height, out direct)
                 : null;
-            Vector3 feet = Vector3.up;
+            Vector3 lift = Vector3.up;
             if (route is { Count: > 0 })
             {
                 path.AddRange(route);
                 if (!direct)
                 {
                     Vector3 last = path[path.Count - 1];
-                    if (Vector3.Distance(Flat(last), Flat(entry)) > 0.9f || !LocalPath.LineClear(last + feet, entry + feet))
+                    if (Vector3.Distance(Flat(last), Flat(entry)) > 0.9f || !LocalPath.LineClear(last + lift, entry + lift))
                     {
                         CantReach();
                         return;
@@ -502,7 +502,7 @@ namespace Bihar
                     path.Add(entry);
                 }
             }
-            else if (Vector3.Distance(Flat(transform.position), Flat(entry)) < 0.6f && LocalPath.LineClear(transform.position + feet, entry + feet))
+            else if (Vector3.Distance(Flat(transform.position), Flat(entry)) < 0.6f && LocalPath.LineClear(transform.position + lift, entry + lift))
             {
                 slideFrom = 0;
                 path.Add(entry);
@@ -529,15 +529,14 @@ namespace Bihar
             float dist = d.magnitude;
             if (dist < 0.001f) return true;
             float r = cc.radius * 0.8f;   // slightly narrower so the floor and brushed walls do not count
-            int mask = WorldMask;
             Vector3 w0 = a + Vector3.up * (0.4f + r);
             Vector3 w1 = a + Vector3.up * (cc.height - r);
-            return !Physics.CapsuleCast(w0, w1, r, d / dist, out _, dist, mask, QueryTriggerInteraction.Ignore);
+            return !Physics.CapsuleCast(w0, w1, r, d / dist, out _, dist, WorldMask, QueryTriggerInteraction.Ignore);
         }
 
-        void CantReach([System.Runtime.CompilerServices.CallerLineNumberAttribute] int line = 0)
+        void CantReach([System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
-            UnityEngine.Debug.Log($"[CantReach] line {line} pos {transform.position} entry {entry} phase {pphase}");
+            Debug.Log($"[CantReach] line {line} pos {transform.position} entry {entry} phase {pphase}");
             Hud.Get().Toast("Wahan se nahi pahunch sakte. Ghoom ke jaao.", 2.8f);
             var done = performDone;
             performDone = null;
@@ -812,8 +811,8 @@ namespace Bihar
                 action = 10;
                 if (animator) animator.SetInteger(ActionId, 10);
             }
-            Vector3 from0 = transform.position;
-            bool Ok(Vector3 p) => Free(p) && SweepClear(from0, p);
+            Vector3 start = transform.position;
+            bool Ok(Vector3 p) => Free(p) && SweepClear(start, p);
             if (backIn && Ok(entry)) leaveTo = entry;
             else leaveTo = Ok(behind) ? behind : (Ok(ahead) ? ahead : (Ok(approachFrom) ? approachFrom : behind));
             if (cc.enabled) cc.enabled = false;

@@ -166,17 +166,17 @@ namespace Bihar
                 MeshKit.Cyl(root, "WaterTank", 0.6f, 1.3f, tp + Vector3.up * 0.6f, mats.tank, false);
             }
 
-            // pilar stubs left for a future floor, with iron rods standing
+            // pillar stubs left for a future floor, with iron rods standing
             if (Chance(0.55f))
             {
-                foreach (float cxx in new[] { x0 + 0.25f, x0 + width - 0.25f })
+                foreach (float px in new[] { x0 + 0.25f, x0 + width - 0.25f })
                 {
-                    foreach (float oo in new[] { zf + side * 0.3f, zf + side * (depth - 0.3f) })
+                    foreach (float pz in new[] { zf + side * 0.3f, zf + side * (depth - 0.3f) })
                     {
-                        MeshKit.Block(root, "ColumnStub", new Vector3(0.35f, 0.5f, 0.35f), new Vector3(cxx, height + 0.25f, oo), mats.concrete, false, true);
+                        MeshKit.Block(root, "ColumnStub", new Vector3(0.35f, 0.5f, 0.35f), new Vector3(px, height + 0.25f, pz), mats.concrete, false, true);
                         for (int r = 0; r < 4; r++)
                             MeshKit.Cyl(root, "Rebar", 0.012f, R(0.9f, 1.4f),
-                                new Vector3(cxx + (r % 2 == 0 ? -0.1f : 0.1f), height + 0.5f, oo + (r < 2 ? -0.1f : 0.1f)),
+                                new Vector3(px + (r % 2 == 0 ? -0.1f : 0.1f), height + 0.5f, pz + (r < 2 ? -0.1f : 0.1f)),
                                 mats.rebar, false).transform.localRotation = Quaternion.Euler(R(-6f, 6f), 0, R(-6f, 6f));
                     }
                 }
@@ -302,29 +302,29 @@ namespace Bihar
 
         private void Poles()
         {
-            var xs = new List<Vector3>();
+            var tops = new List<Vector3>();
             for (float x = streetStart + 4f; x < streetEnd + 20f; x += 24f)
             {
                 float z = front - 1.9f, y = 8.5f;
                 MeshKit.Cyl(staticRoot, "Pole", 0.12f, y, new Vector3(x, 0, z), mats.concrete, true);
                 MeshKit.Block(staticRoot, "CrossArm", new Vector3(0.08f, 0.08f, 1.6f), new Vector3(x, y - 0.4f, z), mats.metal, false, true);
                 MeshKit.Block(staticRoot, "JunctionBox", new Vector3(0.4f, 0.6f, 0.3f), new Vector3(x, y - 2.4f, z - 0.2f), mats.metal, false, true);
-                xs.Add(new Vector3(x, y - 0.4f, z));
+                tops.Add(new Vector3(x, y - 0.4f, z));
             }
             // wires drape between poles, sagging in mid-span
-            for (int i = 0; i < xs.Count - 1; i++)
+            for (int i = 0; i < tops.Count - 1; i++)
             {
                 for (int strand = 0; strand < 5; strand++)
                 {
-                    var a = xs[i] + new Vector3(0, -strand * 0.18f, -0.7f + strand * 0.35f);
-                    var b = xs[i + 1] + new Vector3(0, -strand * 0.18f, -0.7f + strand * 0.35f);
+                    var a = tops[i] + new Vector3(0, -strand * 0.18f, -0.7f + strand * 0.35f);
+                    var b = tops[i + 1] + new Vector3(0, -strand * 0.18f, -0.7f + strand * 0.35f);
                     Wire(a, b, R(0.5f, 1.1f), 0.015f);
                 }
                 for (int s = 0; s < 3; s++)
-                    Wire(xs[i] + Vector3.down * 2.2f, xs[i + 1] + Vector3.down * (2.2f + s * 0.1f), R(1f, 1.8f), 0.012f);
+                    Wire(tops[i] + Vector3.down * 2.2f, tops[i + 1] + Vector3.down * (2.2f + s * 0.1f), R(1f, 1.8f), 0.012f);
             }
             // service drops from a pole to the nearby houses
-            foreach (var p in xs)
+            foreach (var p in tops)
             {
                 for (int d = 0; d < 4; d++)
                 {
@@ -730,9 +730,9 @@ namespace Bihar
         protected static Mesh Quad()
         {
             if (quad) return quad;
-            var d = GameObject.CreatePrimitive(PrimitiveType.Quad);
-            quad = d.GetComponent<MeshFilter>().sharedMesh;
-            Object.DestroyImmediate(d);
+            var go = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            quad = go.GetComponent<MeshFilter>().sharedMesh;
+            Object.DestroyImmediate(go);
             return quad;
         }
     }
