@@ -147,15 +147,15 @@ namespace Bihar
             tw.SetParent(staticRoot, false);
             tw.localPosition = t;
             var m = mats.tankConcrete ? mats.tankConcrete : mats.concrete;
-            float h = 9.2f, R = 1.7f;
-            foreach (var cc in new[] { new Vector2(R, R), new Vector2(-R, R), new Vector2(R, -R), new Vector2(-R, -R) })
+            float h = 9.2f, half = 1.7f;
+            foreach (var cc in new[] { new Vector2(half, half), new Vector2(-half, half), new Vector2(half, -half), new Vector2(-half, -half) })
                 MeshKit.Block(tw, "Column", new Vector3(.32f, h, .32f), new Vector3(cc.x, h / 2, cc.y), m);
             foreach (float yy in new[] { 3.1f, 6.2f })                  // two tie-bands the columns meet at
             {
-                MeshKit.Block(tw, "Beam", new Vector3(R * 2 + .3f, .26f, .26f), new Vector3(0, yy, R), m, false);
-                MeshKit.Block(tw, "Beam", new Vector3(R * 2 + .3f, .26f, .26f), new Vector3(0, yy, -R), m, false);
-                MeshKit.Block(tw, "Beam", new Vector3(.26f, .26f, R * 2 + .3f), new Vector3(R, yy, 0), m, false);
-                MeshKit.Block(tw, "Beam", new Vector3(.26f, .26f, R * 2 + .3f), new Vector3(-R, yy, 0), m, false);
+                MeshKit.Block(tw, "Beam", new Vector3(half * 2 + .3f, .26f, .26f), new Vector3(0, yy, half), m, false);
+                MeshKit.Block(tw, "Beam", new Vector3(half * 2 + .3f, .26f, .26f), new Vector3(0, yy, -half), m, false);
+                MeshKit.Block(tw, "Beam", new Vector3(.26f, .26f, half * 2 + .3f), new Vector3(half, yy, 0), m, false);
+                MeshKit.Block(tw, "Beam", new Vector3(.26f, .26f, half * 2 + .3f), new Vector3(-half, yy, 0), m, false);
             }
             float Gy = h + 0.28f;
             Solid(MeshKit.Cyl(tw, "Gallery", 3f, 0.28f, new Vector3(0f, h, 0f), m, false));
