@@ -681,7 +681,8 @@ namespace Bihar
                 var spot = new GameObject("Chaiwala").transform; spot.SetParent(liveRoot, false);
                 spot.localPosition = p + new Vector3(0.1f, 0, -0.75f);  // behind the counter
                 var body = Object.Instantiate(props.chaiwalaModel, spot);
-                var animator = body.GetComponent<Animator>() ?? body.AddComponent<Animator>();
+                var animator = body.GetComponent<Animator>();
+                if (!animator) animator = body.AddComponent<Animator>();
                 animator.runtimeAnimatorController = props.npcController;
                 animator.applyRootMotion = false;
                 // The stand-in model arrives untextured; give its materials the
