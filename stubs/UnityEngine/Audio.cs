@@ -23,6 +23,14 @@ namespace UnityEngine
             Array.Copy(data, 0, this.data, start, n);
             return true;
         }
+
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            int start = offsetSamples * channels, n = Math.Min(data.Length, this.data.Length - start);
+            if (n < 0) return false;
+            Array.Copy(this.data, start, data, 0, n);
+            return true;
+        }
     }
 
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }

@@ -144,6 +144,23 @@ namespace Bihar.Tests
             Assert.Contains(zones, z => z.kind == SoundZone.Kind.BazaarMurmur);
             var pumpWater = zones.Single(z => !z.playOnStart).GetComponent<AudioSource>();
             Assert.False(pumpWater.isPlaying);                      // only while the pump runs
+            Assert.True(Share(zones, SoundZone.Kind.PressureCooker, 0.99f, 0.02f, 1900 + 300 * Mathf.Sin(3f)) > 0.4f);   // the whistle at its pitch
+            Assert.True(Share(zones, SoundZone.Kind.Radio, 4.27f, 0.1f, 293.7f) > 0.4f);                               // the tune's first note, late in the loop
+        }
+
+        /// The share of a zone's clip, from a second for a while, that sounds at one pitch.
+        static double Share(SoundZone[] zones, SoundZone.Kind kind, float from, float seconds, float hz)
+        {
+            var clip = zones.First(z => z.kind == kind).GetComponent<AudioSource>().clip;
+            var s = new float[(int)(seconds * clip.frequency)];
+            clip.GetData(s, (int)(from * clip.frequency));
+            double re = 0, im = 0, all = 0;
+            for (int i = 0; i < s.Length; i++)
+            {
+                double a = 2 * System.Math.PI * hz * i / clip.frequency;
+                re += s[i] * System.Math.Cos(a); im += s[i] * System.Math.Sin(a); all += s[i] * s[i];
+            }
+            return 2 * (re * re + im * im) / s.Length / all;
         }
 
         [Fact]

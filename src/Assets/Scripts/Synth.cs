@@ -11,6 +11,7 @@ namespace Bihar
     {
         const int Rate = 44100;
         static float lp1, lp2, lp3;    // one-pole filter state, kept between samples
+        static float phase;            // a wavering tone's phase in cycles, advanced by its pitch each sample
 
         public static AudioClip Make(SoundZone.Kind kind)
         {
@@ -70,7 +71,8 @@ namespace Bihar
             lp1 += (Noise(r) - lp1) * 0.08f;
             lp2 += (lp1 - lp2) * 0.15f;
             float voices = Mathf.PerlinNoise(t * 4.5f, 0.3f) * Mathf.PerlinNoise(t * 1.1f, 7.1f);
-            float giggle = Mathf.Sin(t * Mathf.PI * 2 * (140 + 40 * Mathf.PerlinNoise(t * 3, 2))) * 0.15f;
+            phase = (phase + (140 + 40 * Mathf.PerlinNoise(t * 3, 2)) / Rate) % 1f;
+            float giggle = Mathf.Sin(phase * Mathf.PI * 2) * 0.15f;
             float step = (t % 5.3f) < 0.35f ? Mathf.Sign(Mathf.Sin(t * Mathf.PI * 2 * 420)) * 0.08f : 0f;   // faint click burst
             return (lp2 * 2.2f + giggle) * (0.3f + voices) + step;
         }
@@ -83,8 +85,9 @@ namespace Bihar
             if (cyc > 1.8f) return Noise(r) * 0.01f;   // off-cycle: nearly silent
             float env = Mathf.Sin(Mathf.PI * cyc / 1.8f);
             float pitch = 1900 + 300 * Mathf.Sin(cyc * 3f);
+            phase = (phase + pitch / Rate) % 1f;
             lp3 += (Noise(r) - lp3) * 0.4f;
-            return (Mathf.Sin(t * Mathf.PI * 2 * pitch) * 0.35f + lp3 * 0.5f) * env;
+            return (Mathf.Sin(phase * Mathf.PI * 2) * 0.35f + lp3 * 0.5f) * env;
         }
 
         // Temple bell: one decaying three-partial ping every few seconds.
@@ -121,7 +124,8 @@ namespace Bihar
             float chirpEnv = Mathf.Sin(t * Mathf.PI * 2 * 90) * Mathf.Exp(-chirp * 18f);
             float[] tone = { 293.7f, 329.6f, 349.2f, 392f, 440f, 392f, 349.2f, 329.6f };   // D minor-ish signature
             float f = tone[(int)(t * 2f) % tone.Length] * (1 + 0.01f * Mathf.Sin(t * 30));
-            float tune = Mathf.Sin(t * Mathf.PI * 2 * f) + 0.4f * Mathf.Sin(t * Mathf.PI * 4 * f);
+            phase = (phase + f / Rate) % 1f;
+            float tune = Mathf.Sin(phase * Mathf.PI * 2) + 0.4f * Mathf.Sin(phase * Mathf.PI * 4);
             lp1 += (Noise(r) - lp1) * 0.5f;
             return chirpEnv * 0.5f + tune * 0.12f + lp1 * 0.03f;   // chirps over the tune over hiss
         }
