@@ -86,11 +86,19 @@ namespace Bihar.Tests
             Assert.Contains("VILLAGE MAP", play.Texts);
             Assert.Contains("Paani tanki", play.Texts);          // a labelled pin per marker
             Assert.Contains("Bus stop", play.Texts);
+            var pin = GameObject.FindObjectsByType<Image>(FindObjectsSortMode.None).First(i => i.name == "Pin").transform;
+            var above = pin.GetComponentInChildren<Text>().transform.position - pin.position;
+            Assert.Equal(0f, above.x, 1);                          // the name stands straight above its pin
+            Assert.True(above.y > 0f);
             play.Press("escape");
             Assert.DoesNotContain("VILLAGE MAP", play.Texts);
             play.Press("m");
             play.Press("m");
             Assert.DoesNotContain("VILLAGE MAP", play.Texts);
+            var views = Object.FindFirstObjectByType<MapSystem>().GetComponentsInChildren<RawImage>(true).Select(v => v.texture).ToList();
+            play.Press("f5");
+            play.Frames(0.5f);
+            Assert.All(views, v => Assert.False(v));               // the old level's map lets its render textures go
         }
 
         [Fact]

@@ -57,6 +57,8 @@ namespace Bihar
         {
             RenderPipelineManager.beginCameraRendering -= NoFogForMaps;
             RenderPipelineManager.endCameraRendering -= RestoreFog;
+            Destroy(miniRT);
+            Destroy(bigRT);
         }
 
         void NoFogForMaps(ScriptableRenderContext ctx, Camera cam)
@@ -296,7 +298,7 @@ namespace Bihar
                         name.rectTransform.SetParent(pin, true);
                         name.rectTransform.localRotation = Quaternion.Euler(0, 0, -45f);
                         name.rectTransform.anchoredPosition = new Vector2(0, 0);
-                        name.rectTransform.localPosition = new Vector3(0f, 22f, 0f);
+                        name.rectTransform.localPosition = Quaternion.Euler(0, 0, -45f) * new Vector3(0f, 22f, 0f);
                         bigLabels[m] = pin;
                     }
                     pin.anchoredPosition = ToBig(m.transform.position);
